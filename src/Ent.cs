@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses Ally behaviour unchanged.
+/// </summary>
+public class Ent : Ally
+{
+}

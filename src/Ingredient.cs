@@ -1,0 +1,44 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "Ingredient", menuName = "poni/Ingredient", order = 4)]
+public class Ingredient : ItemScriptableObject
+{
+
+    public enum Kind { FoalsBreath, DragonMint, Kiregano, Hoofsemary, Chamomare, Bergapon, Haysuckle, Cinnamare }
+
+    public enum Rarity { Common, Medium, Rare };
+
+    public Kind kind;
+    public Ingredient()
+    {
+        category = Category.Ingredient;
+    }
+
+    public static Kind GetRandomByRarity(Rarity rarity)
+    {
+        float half = Random.Range(0.0f, 1.0f);
+        switch (rarity) {
+            case Rarity.Common:
+                // Common gives FoalsBreath 35% of the time and Chamomare otherwise.
+                return half < 0.35 ? Kind.FoalsBreath : Kind.Chamomare;
+            case Rarity.Medium:
+                // Medium splits 30% Kiregano, 33% Hoofsemary, 37% Bergapon.
+                return half < 0.30 ? Kind.Kiregano : half < 0.63 ? Kind.Hoofsemary : Kind.Bergapon;
+            case Rarity.Rare:
+                return Kind.DragonMint;
+            default: return Kind.FoalsBreath;
+        }
+    }
+    /// <summary>
+    /// On floor 5, 10% rare, 20% medium and 70% common; both chances rise with depth.
+    /// </summary>
+    public static Kind RandomItem(int floor)
+    {
+        float commonChance = (5 + floor) / 100f;
+        float mediumChance = (10 + 2 * floor) / 100f;
+        float rn = Random.Range(0.0f, 1.0f);
+
+
+        return GetRandomByRarity(rn < commonChance ? Rarity.Rare : rn < commonChance + mediumChance ? Rarity.Medium : Rarity.Common);
+    }
+}
