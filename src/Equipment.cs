@@ -57,7 +57,7 @@ public class Equipment : ItemScriptableObject
 	/// draw repeats until a kind's minFloor fits, so at least one kind must have a positive weight
 	/// and a reachable minFloor, or this loop never ends.
 	/// </summary>
-	public static Kind RandomKind(bool inVault)
+	public static Kind RandomKind(bool inVault = false)
 	{
 		Kind kind = Kind.BootsOfProtection; // arbitrary
 		int floorBonus = inVault ? 2 : 0;

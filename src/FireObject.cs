@@ -29,7 +29,7 @@ public class FireObject : GridObject
             // its spent form.
             if (MapController.GetTileAt(GridLocation, MapController.Layer.Terrain).flammable)
                 MapController.MakeTile(MapController.GetTile(MapTile.Kind.Grass), GridLocation, MapController.Layer.Terrain);
-            MapController.MakeTile(MapController.GetTile(starburn ? MapTile.Kind.Starburn : MapTile.Kind.Fire), GridLocation, MapController.Layer.Fire);
+            MapController.MakeTile(MapController.GetTile(starburn ? MapTile.Kind.StarburnAsh : MapTile.Kind.Burnt), GridLocation, MapController.Layer.Fire);
         }
         else
         {

@@ -167,7 +167,7 @@ public class MapController : MonoBehaviour
         // spreading fire from looping.
         return GetTileAt(position).flammable && !GetTileAt(position).IsWater && (!TryGetTileAt(position, out var tile, Layer.Fire) || (tile.kind != MapTile.Kind.Burnt && tile.kind != MapTile.Kind.Fiery)); 
     }
-    public static void BurnTile(Vector3 position, int generation, bool starburn = false) { 
+    public static void BurnTile(Vector3 position, int generation = 0, bool starburn = false) { 
         if (!IsFlammable(position)) { return; }
         if (!starburn)
         {

@@ -53,10 +53,10 @@ public class MapTile : Tile {
                     // destination is hit even when the boulder sank into water.
                     bool killedPlayer = (Player.player.GridLocation == position + delta);
                     if (killedPlayer)
-                        Player.player.TakeDamage(5, addl:"The boulder crushes you!");
+                        Player.player.TakeDamage(5, msg:"The boulder crushes you!");
                     else {
                         if (MobManager.NPCAtLocation(position + delta, out NPC npc))
-                            npc.TakeDamage(5, addl: $"The boulder crushes the {npc.mobName}!");
+                            npc.TakeDamage(5, msg: $"The boulder crushes the {npc.mobName}!");
                     }
                 }
                 else return false;

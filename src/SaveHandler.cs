@@ -426,7 +426,7 @@ public class SaveHandler : MonoBehaviour
 				state.tiles.Add(info);
                 if (MapController.GetTileAt(t, MapController.Layer.Terrain).kind == MapTile.Kind.SokobanEntrance)
                 {
-                    state.sok = new SaveState.SokobanSave(MapController.GetLayer(MapController.Layer.Terrain).GetInstantiatedObject(t).GetComponent<SokobanArea>());
+                    state.sok = new SaveState.SokobanSave(MapController.GetTileAt(t, MapController.Layer.Terrain).gameObject.GetComponent<SokobanArea>());
                 }
 			}
 		}
