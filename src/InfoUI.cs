@@ -49,7 +49,7 @@ public class InfoUI : MonoBehaviour
             int k = i;
             kirinBarButtons[i].GetComponent<Button>().onClick.AddListener(() =>
             {
-                if (InputController.CanInput) Player.player.UseSkill(Player.kirinAbilities[k], Player.player.GridLocation);
+                if (InputController.CanInput && !Player.player.waitingForInput) Player.player.UseSkill(Player.kirinAbilities[k], Player.player.GridLocation);
             });
         }
     }

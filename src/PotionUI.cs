@@ -60,7 +60,8 @@ public class PotionUI : MonoBehaviour
     }
 
     /// <summary>
-    /// The herbs leave the inventory only when the pot brews; the pot is emptied either way.
+    /// The herbs leave the inventory only when the pot brews; the pot is emptied either way. The
+    /// Teapot of Plenty brews one more tea.
     /// </summary>
     static void Brew()
     {
@@ -70,9 +71,10 @@ public class PotionUI : MonoBehaviour
         else
         {
             foreach (KeyValuePair<ItemScriptableObject, int> herb in pot.inventory) Player.inventory.TryRemoveItem(herb.Key, herb.Value);
-            Player.inventory.AddItem(tea, tea.numPerRecipe);
-            InfoUI.brewed += tea.numPerRecipe;
-            InfoUI.Message($"You brew {tea.numPerRecipe} {tea.itemName}.");
+            int n = tea.numPerRecipe + (Player.equipment.ContainsValue(Equipment.Kind.TeapotOfPlenty) ? 1 : 0);
+            Player.inventory.AddItem(tea, n);
+            InfoUI.brewed += n;
+            InfoUI.Message($"You brew {n} {tea.itemName}.");
         }
         pot = new Inventory();
         Refresh();

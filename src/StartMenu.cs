@@ -45,10 +45,11 @@ public class StartMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// After death: ends the run and brings the menu back.
+    /// After death: closes any open UI, ends the run and brings the menu back.
     /// </summary>
     public void ReturnToStartMenu()
     {
+        if (UIManager.InUI) UIManager.Escape();
         GameController.ExitLevel(true);
         Show();
     }

@@ -25,8 +25,6 @@ namespace UnityEngine
 
         /// <summary>Destroyed at the end of the frame.</summary>
         public static void Destroy(Object obj) { if (!Dead(obj)) Engine.doomed.Add(obj); }
-        /// <summary>Keeps a root object and its children through Engine.Reset.</summary>
-        public static void DontDestroyOnLoad(Object target) => Engine.kept.Add(target as GameObject ?? ((Component)target).gameObject);
         public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent, false, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Engine.Clone(original, parent, worldPositionStays, null);
@@ -286,7 +284,6 @@ namespace UnityEngine
     public static class Engine
     {
         internal static List<GameObject> objects = new List<GameObject>();
-        internal static HashSet<GameObject> kept = new HashSet<GameObject>();
         internal static List<Component> comps = new List<Component>();
         internal static List<MonoBehaviour> fresh = new List<MonoBehaviour>();
         internal static List<Coroutine> routines = new List<Coroutine>();
@@ -335,10 +332,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears all engine state.</summary>
         public static void Reset()
         {
-            bool Kept(GameObject g) => kept.Contains(g) || g.transform.par != null && Kept(g.transform.par.gameObject);
-            foreach (GameObject g in objects) g.dead = !Kept(g);
-            foreach (Component c in comps) c.dead = c.gameObject.dead;
-            objects.RemoveAll(g => g.dead); comps.RemoveAll(c => c.dead); fresh.Clear(); routines.Clear(); doomed.Clear();
+            foreach (GameObject g in objects) g.dead = true;
+            foreach (Component c in comps) c.dead = true;
+            objects.Clear(); comps.Clear(); fresh.Clear(); routines.Clear(); doomed.Clear();
             frame = 0;
             Time.time = 0;
             Keyboard.current = new Keyboard();
