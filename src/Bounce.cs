@@ -36,7 +36,7 @@ public class Bounce : KirinSkill
         if (!CheckSuccess()) return;
 
         InfoUI.Message("You spring to your target.", false);
-        Player.player.MoveTo(target - Player.player.GridLocation);
+        Player.player.MoveTo(target - Player.player.GridLocation, false);
 
         bool stabExtraMsg = false;
 

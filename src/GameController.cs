@@ -99,13 +99,14 @@ public class GameController : MonoBehaviour
             Player.player.Kirinity = 10;
             TurnController.GameTime = 0;
             InfoUI.TimePassed = 0;
+            InfoUI.drank = InfoUI.brewed = InfoUI.defeated = 0;
             Player.player.localGameTime = TurnController.GameTime;
             NextLevel();
         }
 
         // A save without its level regenerates the current area at full life instead of restoring
         // it.
-        if (loading && !levelRestored)
+        if (loading && canLoadMap && !levelRestored)
         {
             Player.player.Life = Player.player.maxLife;
             Player.player.Kirinity = 10;

@@ -165,9 +165,11 @@ public static class SOCollector
         Foe<Manticore>(Enemy.Kind.Manticore, "manticore", "M", 30, 2, 5, NF.Aggressive, NF.AttacksFromRange);
         Foe<JungleSpirit>(Enemy.Kind.JungleSpirit, "jungle spirit", "J", 35, 2, 4, NF.Aggressive, NF.PassesThroughTrees);
         Foe<Ursa>(Enemy.Kind.Ursa, "ursa", "U", 80, 3, 6, NF.Aggressive);
-        // The skills set the allies' life and bonuses; the Ent is slow.
-        Set(Npc<Ent>("Ent", "E", 30, 2, 4, NF.Aggressive), "baseTimePerTurn", 1.5f);
-        Npc<Spark>("spark", "s", 1, 1, 6, NF.Aggressive);
+        // The skills set the allies' life, bonuses and time to stay; the Ent is slow.
+        Ent ent = Npc<Ent>("Ent", "E", 30, 2, 4, NF.Aggressive);
+        ent.timed = true;
+        Set(ent, "baseTimePerTurn", 1.5f);
+        Npc<Spark>("spark", "s", 1, 1, 6, NF.Aggressive).timed = true;
 
         Vault("sokoban1",
             "#########",
@@ -346,6 +348,7 @@ public static class SOCollector
         renderer.sortingOrder = 4;
         npc.mobName = name;
         npc.maxLife = maxLife;
+        npc.Life = maxLife;
         npc.damageDice = dice;
         npc.damageSides = sides;
         npc.flags = new List<NF>(flags);

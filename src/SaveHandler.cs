@@ -189,7 +189,7 @@ public class SaveHandler : MonoBehaviour
 			{
                 ItemScriptableObject io = item.item;
                 c = io.category;
-                p = item.GridLocation;
+                p = Auxiliary.V3(item.transform.position);
 				switch (io)
 				{
 					case Ingredient i:

@@ -26,6 +26,7 @@ public static class Scene
         EscapeMenu.autosave = true;
         EscapeMenu.permadeathActive = false;
         Program.BuildScene(debug);
+        InfoUI.ClearMessageLog();
         Engine.Run(2);
         UnityEngine.Random.InitState(seed);
         return TextScreen.Render();
