@@ -18,17 +18,25 @@ public static class Scene
     {
         if (Directory.Exists(saves)) Directory.Delete(saves, true);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", saves);
+        string screen = Reopen(debug);
+        UnityEngine.Random.InitState(seed);
+        return screen;
+    }
+
+    /// <summary>A new scene at the start menu that keeps the saves, as the program started again.</summary>
+    public static string Reopen(bool debug = false)
+    {
         Engine.Reset();
         // Statics a new process starts with, which an earlier test may have changed.
         TurnController.isPlayerTurn = true;
         GameController.gameStarted = false;
         GameController.inStartSeq = false;
+        GameController.floor = 0;
         EscapeMenu.autosave = true;
         EscapeMenu.permadeathActive = false;
         Program.BuildScene(debug);
         InfoUI.ClearMessageLog();
         Engine.Run(2);
-        UnityEngine.Random.InitState(seed);
         return TextScreen.Render();
     }
 
