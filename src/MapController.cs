@@ -192,7 +192,7 @@ public class MapController : MonoBehaviour
         foreach (var tile in tileLine)
         {
             // The target itself may block vision (a tree can be seen); only tiles between block.
-            if (tile == target) { continue; }
+            if (tile == target || tile == source) { continue; }
             if (GetTileAt(tile).blocksVision) { return false; }
         }
         return true;
