@@ -201,6 +201,7 @@ public class JungleSpirit : Enemy
         public override void PerformSkill(Vector3Int target, Mob source)
         {
             // Always targets the player whatever the target given.
+            lastUsed = TurnController.GameTime;
             silence.ApplyEffect(Player.player, -1);
             InfoUI.Message("The spirit silences you!", false);
         }
