@@ -202,23 +202,6 @@ public class InterfaceTests
         Assert.Equal(items, ObjectManager.itemGrid.Where(p => p.Value?.Count > 0).Select(p => p.Key).OrderBy(c => c.ToString()));
     }
 
-    // Rules: the Load button shows only while a save exists; death without permadeath keeps the
-    // level save, so the run goes on from the start of that floor.
-    [Fact]
-    public void LoadButtonFollowsSavesAndDeathKeepsLevelSave()
-    {
-        Assert.DoesNotContain("Load", Scene.Fresh());
-        Scene.NewGame("Autumn", 1, true);
-        Scene.Do("N");
-        P.TakeDamage(1000);
-        Assert.False(P.Alive);
-        Assert.True(SaveHandler.SaveExists(out bool level) && level);
-        Assert.Contains("Load", Scene.Do("Enter"));
-        Scene.Do("click Load");
-        Assert.Equal(1, GameController.floor);
-        Assert.True(P.Alive);
-    }
-
     // Rules: a save naming an unknown item fails the load, and one new area at floor 0 is built
     // instead: the map view shows only cells around the player.
     [Fact]

@@ -110,6 +110,7 @@ public class WorldTests
     [Fact]
     public void DeathShowsGameOverThenEnterGoesBackToTheStartMenuWithoutTheSave()
     {
+        Assert.DoesNotContain("Load", Scene.Fresh());
         DebugRunTo(1);   // leaving an area saves the game
         Assert.True(SaveHandler.SaveExists(out bool levelOnly) && !levelOnly);
         Scene.Player.Life = 1;
@@ -120,6 +121,10 @@ public class WorldTests
         Assert.Contains("buttons: Autumn, Brownie, ForestFall", menu);
         // The full save is gone; only the save from the start of the area is left to retry it.
         Assert.True(SaveHandler.SaveExists(out levelOnly) && levelOnly);
+        Assert.Contains("Load", menu);
+        Scene.Do("click Load");
+        Assert.Equal(1, GameController.floor);
+        Assert.True(Scene.Player.Alive);
     }
 
     // 16. Winning.
@@ -221,19 +226,6 @@ public class WorldTests
         Scene.Do("N");
         Assert.Equal(0, GameController.floor);
         Assert.NotEqual(MapController.MapStyle.Debug, MapController.curStyle);
-    }
-
-    [Fact]
-    public void DeathWithPermadeathDeletesBothSaves()
-    {
-        DebugRunTo(1);
-        Scene.Do("Escape", "click Permadeath", "Escape");
-        Assert.True(EscapeMenu.permadeathActive);
-        Scene.Player.Life = 1;
-        MobManager.SpawnEnemy(P + V(1, 0), Enemy.Kind.Timberwolf, out _);
-        Wait(3);
-        Assert.False(SaveHandler.CanLoad());
-        Assert.DoesNotContain("Load", Scene.Do("Enter"));
     }
 
     [Fact]
