@@ -142,8 +142,6 @@ namespace UnityEngine
             set => localPosition = par == null ? value : value - par.position;
         }
         public Transform parent { get => par; set => SetParent(value); }
-        public int childCount => kids.Count;
-        public Transform GetChild(int index) => kids[index];
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -572,7 +570,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         /// <summary>Listeners on destroyed objects are skipped.</summary>
         public void Invoke()
         {
