@@ -553,7 +553,8 @@ namespace UnityEngine
             {
                 if (!t.enabled || t.text == t.shown) continue;
                 t.shown = t.text;
-                sb.Append($"[{t.name}] {t.text}\n");
+                // Rich-text tags such as <color> are drawn, not shown.
+                sb.Append($"[{t.name}] {System.Text.RegularExpressions.Regex.Replace(t.text, "<[^>]*>", "")}\n");
             }
             sb.Append("buttons: " + string.Join(", ", live.OfType<Button>().Where(b => b.enabled).Select(b => b.name)));
             return sb.ToString();
