@@ -39,6 +39,8 @@ public class SummonEnt : KirinSkill
             return;
         }
 
+        if (!CheckSuccess()) return;
+
         var tar = TargetFromInput(target);
 
         // if out of range and no valid tile behind target in direction, set to a random one nearby
@@ -49,8 +51,6 @@ public class SummonEnt : KirinSkill
             Player.skillUseAborted = true;
             return;
         }
-
-        if (!CheckSuccess()) return;
 
         ent.maxLife = Player.player.maxLife / 2 + 10;
         ent.maxLife *= Player.KirinBoosted ? 1.2f : 1f;

@@ -17,7 +17,7 @@ public class SummonSpark : KirinSkill
 
     public override void PerformSkill(Vector3Int target, Mob source)
     {
-        // The success roll comes before targeting here, unlike the summon-Ent skill.
+        // The success roll comes before targeting, as in the summon-Ent skill.
         if (!CheckSuccess()) return;
 
         target = TargetFromInput(target);

@@ -91,6 +91,10 @@ public class WorldTests
     {
         Scene.NewGame("Brownie", 1, true);
         Scene.Player.SetLocationTo(V(-25, -25));   // open grass, away from the debug floor's mites
+        Scene.Player.Kirinity = 99;   // the Ent fails for sure, and brings no Ent
+        Assert.Contains("Skill failed.", Scene.Do("Digit6", "LeftArrow"));
+        Assert.Empty(MobManager.NPCGrid.Values.OfType<Ent>());
+        Scene.Player.Kirinity = 0;
         Scene.Do("Digit6", "LeftArrow");   // the Ent; its cost raises kirinity enough for Spark
         Assert.Single(MobManager.NPCGrid.Values.OfType<Ent>());
         Scene.Do("Digit3", "DownArrow");
