@@ -128,7 +128,7 @@ public class InfoUI : MonoBehaviour
 
     static string Hex(float f) { return ((int)(f * 255)).ToString("X2"); }
 
-    public static void AddEffect(StatusEffect effect) { UpdateEffectList(); }
+    public static void AddEffect(StatusEffect effect) { Auxiliary.Invoke(UpdateEffectList); }
 
     public static void RemoveEffect(StatusEffect effect) { UpdateEffectList(); }
 

@@ -50,7 +50,7 @@ public class WorldTests
     [Theory]
     [InlineData(Enemy.Kind.Manticore, "The manticore shoots its spines into you.", "[Life]")]
     [InlineData(Enemy.Kind.Merpony, "The merpony's water bolt hits you.", "[Life]")]
-    [InlineData(Enemy.Kind.Ursa, "The ursa calls down the stars!", "Starburnt")]
+    [InlineData(Enemy.Kind.Ursa, "The ursa calls down the stars!", "Starburnt 5")]
     public void ACreatureNearThePlayerUsesItsSkill(Enemy.Kind kind, string message, string effect)
     {
         Scene.NewGame("Autumn", 3, true);
