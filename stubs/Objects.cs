@@ -276,6 +276,7 @@ namespace UnityEngine
         float end = -1;
         public void Play() { end = Time.time + clipLength; }
         public bool isPlaying => Time.time < end;
+        internal bool heard;
     }
 
     /// <summary>The host: frame loop and object bookkeeping.</summary>
@@ -507,7 +508,8 @@ namespace UnityEngine
     {
         /// <summary>
         /// The view of the enabled, active camera with the highest depth as rows of characters (top row = highest y),
-        /// then "[Name] text" for each active text that changed since the last Render, then "buttons: A, B".
+        /// then "[Name] text" for each active text that changed since the last Render, "[Name] playing" or
+        /// "[Name] silent" for each sound that started or stopped, then "buttons: A, B".
         /// </summary>
         public static string Render()
         {
@@ -555,6 +557,13 @@ namespace UnityEngine
                 t.shown = t.text;
                 // Rich-text tags such as <color> are drawn, not shown.
                 sb.Append($"[{t.name}] {System.Text.RegularExpressions.Regex.Replace(t.text, "<[^>]*>", "")}\n");
+            }
+            // The screen stands in for the speakers too: a sound's start and end, once each.
+            foreach (AudioSource a in live.OfType<AudioSource>())
+            {
+                if (a.isPlaying == a.heard) continue;
+                a.heard = a.isPlaying;
+                sb.Append($"[{a.name}] {(a.heard ? "playing" : "silent")}\n");
             }
             sb.Append("buttons: " + string.Join(", ", live.OfType<Button>().Where(b => b.enabled).Select(b => b.name)));
             return sb.ToString();
