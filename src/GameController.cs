@@ -87,6 +87,9 @@ public class GameController : MonoBehaviour
         if(!loading || !canLoadMap)
         {
             floor = 0;
+            // A load that failed part way may have filled the inventory or equipment.
+            Player.inventory.Clear();
+            Player.equipment.Clear();
             Player.player.VitalityStacks = 0;
             Player.player.FlameStacks = 0;
             foreach (StatusEffect effect in Player.player.effects)
@@ -114,7 +117,7 @@ public class GameController : MonoBehaviour
             InfoUI.Message("You resume your quest.", true);
             gameStarted = true;
         }
-        else if (loading)
+        else if (loading && canLoadMap)
         {
             levelLoaded.Invoke();
             InfoUI.Message("You resume your quest.", true);

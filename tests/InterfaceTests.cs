@@ -203,12 +203,14 @@ public class InterfaceTests
     }
 
     // Rules: a save naming an unknown item fails the load, and one new area at floor 0 is built
-    // instead: the map view shows only cells around the player.
+    // instead, with the intro and none of the save's items: the map view shows only cells around
+    // the player.
     [Fact]
     public void LoadOfSaveWithUnknownItemStartsNewGameOnce()
     {
         Scene.NewGame("Autumn", 1, true);
         Scene.Do("N");
+        Player.inventory.AddItem(Herb(Ingredient.Kind.DragonMint));
         Player.inventory.AddItem(Herb(Ingredient.Kind.Hoofsemary));
         SaveHandler.Save(true, false);
         using (ZipArchive zip = ZipFile.Open(Application.persistentDataPath + "/save.dat", ZipArchiveMode.Update))
@@ -224,7 +226,9 @@ public class InterfaceTests
         Assert.False(mapLoaded);
 
         Scene.Reopen();
-        Scene.Do("click Load");
+        string screen = Scene.Do("click Load");
+        Assert.Contains("You seek cinnamare", screen);
+        Assert.DoesNotContain("You resume your quest.", screen);
         Assert.Equal(0, GameController.floor);
         Assert.Empty(Player.inventory.inventory);
         string[] rows = Scene.Do("M").Split('\n');
