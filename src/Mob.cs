@@ -254,9 +254,9 @@ public class Mob : GridObject
             if (Linf(npc.GridLocation, GridLocation) < 9)
             {
                 Vector3Int direction = npc.GridLocation - previousLoc;
-                // Integer division: at distance 3 this gives 8/3 = 2, then CeilToInt keeps 2, so
-                // the line runs two steps of the offset.
-                int newDistance = Mathf.CeilToInt(8 / Linf(npc.GridLocation, previousLoc));
+                // At distance 3 this gives CeilToInt(8/3) = 3, so the line runs three steps of the
+                // offset.
+                int newDistance = Mathf.CeilToInt(8f / Linf(npc.GridLocation, previousLoc));
                 if (!MapController.TileLine(npc.GridLocation, npc.GridLocation - newDistance * direction)
                     .Contains(GridLocation)) npc.PlayerEvasive = true;
             }

@@ -156,9 +156,10 @@ public class MobManager : MonoBehaviour
         // taken that cell is left in place.
         if(NPCGrid.ContainsKey(oldLoc) && NPCGrid[oldLoc] == npc) { NPCGrid.Remove(oldLoc); }
 
-        // If newLoc is already occupied, this NPC is not added. Instead the occupant is refreshed
-        // to its own location, or dropped if it is gone.
-        if(NPCGrid.ContainsKey(newLoc)) { RemoveEnemyAt(newLoc, false); } else { NPCGrid.Add(newLoc, npc); }
+        // If newLoc is already occupied, the occupant is first refreshed to its own location, or
+        // dropped if it is gone; this NPC is added only if that frees the cell.
+        if(NPCGrid.ContainsKey(newLoc)) { RemoveEnemyAt(newLoc, false); }
+        if(!NPCGrid.ContainsKey(newLoc)) { NPCGrid.Add(newLoc, npc); }
     }
     /// <summary>
     /// This method should not really be in use

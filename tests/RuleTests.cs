@@ -139,6 +139,35 @@ public class RuleTests
         Assert.Equal(resistance, player.TangleResistance);
     }
 
+    // Forest Fall is evasive to a creature it does not retreat straight from.
+    [Fact]
+    public void OnlyAStraightRetreatIsNotEvasive()
+    {
+        Scene.NewGame("ForestFall", 1);
+        Put(TK.Grass, At(-1, 0));
+        Put(TK.Grass, At(-1, 1));
+        Enemy wolf = Penned(Enemy.Kind.Timberwolf, At(5, 0));
+        Scene.Do("LeftArrow");
+        Assert.False(wolf.PlayerEvasive);
+        Scene.Do("UpArrow");
+        Assert.True(wolf.PlayerEvasive);
+    }
+
+    // An NPC moving onto a cell still keyed to a removed NPC takes the cell in the grid.
+    [Fact]
+    public void AMoveOntoAStaleGridCellKeepsTheMover()
+    {
+        Scene.NewGame("Autumn", 1);
+        Put(TK.Grass, At(3, 0));
+        Put(TK.Grass, At(4, 0));
+        Assert.True(MobManager.SpawnEnemy(At(3, 0), Enemy.Kind.Timberwolf, out Enemy gone));
+        Assert.True(MobManager.SpawnEnemy(At(4, 0), Enemy.Kind.Timberwolf, out Enemy mover));
+        gone.Destroy();
+        mover.MoveTo(-Vector3Int.right);
+        Assert.True(MobManager.NPCAtLocation(At(3, 0), out NPC found));
+        Assert.Same(mover, found);
+    }
+
     [Fact]
     public void DamageAndHealingAreNetted()
     {
