@@ -36,7 +36,7 @@ public class Twittermite : Enemy {
         // partner instead.
         if (L1(GridLocation + direction, otherInPair.GridLocation) > 8) {
             direction = otherInPair.GridLocation - GridLocation;
-            direction = Auxiliary.AvailableTowards(direction, d => MapController.IsWalkable(d));
+            direction = Auxiliary.AvailableTowards(direction, d => MapController.IsWalkable(d + GridLocation));
         }
         base.MoveTo(direction, true);
     }

@@ -86,6 +86,20 @@ public class WorldTests
         Assert.True(Scene.Player.Life < life);
     }
 
+    // A mite that would stray more than 8 tiles from its partner steps back towards it.
+    [Fact]
+    public void AMiteKeepsNearItsPartner()
+    {
+        Scene.NewGame("Autumn", 1);
+        for (int x = 1; x <= 10; x++) MapController.MakeTile(MapController.GetTile(MapTile.Kind.Grass), P + V(x, 0));
+        for (int y = -1; y <= 1; y++) MapController.MakeTile(MapController.GetTile(MapTile.Kind.Tree), V(-1, y));   // trees left of the origin
+        Assert.True(MobManager.SpawnEnemy(P + V(1, 0), Enemy.Kind.Twittermites, out Enemy near));
+        Assert.True(MobManager.SpawnEnemy(P + V(9, 0), Enemy.Kind.Twittermites, out Enemy far));
+        new Twittermite.Pair((Twittermite)near, (Twittermite)far);
+        far.MoveTo(V(1, 0));
+        Assert.Equal(P + V(8, 0), far.GridLocation);
+    }
+
     [Fact]
     public void BrowniesSparksAndEntAppearFightAndFade()
     {
