@@ -38,7 +38,7 @@ public class Inventory
             inventory.Add(item, num);
         }
         InventoryUI.UpdateUI();
-        if (item is Ingredient i && i.kind == Ingredient.Kind.Cinnamare)
+        if (isPlayer && item is Ingredient i && i.kind == Ingredient.Kind.Cinnamare)
         {
             InfoUI.Message("You found some cinnamare!!  Now you just need to escape and get back home...", true);
         }

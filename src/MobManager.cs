@@ -117,9 +117,9 @@ public class MobManager : MonoBehaviour
         List<Vector3Int> locations = MapController.GetListOfNTiles(1, 50, bounds,
             loc => MapController.IsWalkableAndEmpty(loc) && (requireLOS ? MapController.IsVisible(loc, position) : true));
 
-        // No candidate tile means no spawn. SpawnNPC can still refuse the tile, for example when
-        // the player stands on it.
-        if(locations.Count > 0) { return SpawnNPC(locations[0], prefab, out npc); }
+        // No candidate tile, or no prefab with the NPC type, means no spawn. SpawnNPC can still
+        // refuse the tile, for example when the player stands on it.
+        if(locations.Count > 0 && prefab != null && prefab.GetComponent<T>() != null) { return SpawnNPC(locations[0], prefab, out npc); }
 
         npc = null;
         return false;

@@ -205,9 +205,9 @@ public class NPC : Mob
         get { return targetMob; }
         set        
         { 
-            // Null and invalid values are rejected and the old target kept; the base class accepts
-            // no target.
-            if (!IsValidTarget(value))
+            // Null clears the target; invalid values are rejected and the old target kept. The base
+            // class accepts no target.
+            if (value != null && !IsValidTarget(value))
             {
                 Debug.Log("invalid target assignment for " + mobName);
                 Debug.Log("target is null: " + (value == null));

@@ -614,7 +614,7 @@ public class SaveHandler : MonoBehaviour
 	{
 		// Both the inventory and equipment are replaced, not merged, so a repeated load does not
 		// duplicate items. Any unknown item name fails the whole load.
-		Player.inventory = new Inventory();
+		Player.inventory = new Inventory { isPlayer = true };
 		for (int i = 0; i < state.invSize; i++)
 		{
 			ItemScriptableObject item;

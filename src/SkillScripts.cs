@@ -309,7 +309,7 @@ public class Burn : KirinSkill
             // Sparks are skipped by the damage, but their tile can still burn.
             if(MobManager.NPCAtLocation<NPC>(v, out var m) && !(m is Spark))
             {
-                int dam = Auxiliary.DiceRoll(damageDice + extraSides, damageSides + extraDam);
+                int dam = Auxiliary.DiceRoll(damageDice, damageSides + extraDam + extraSides);
                 m.TakeDamage(dam, false, $"You burn the {m.mobName}.");
                 burning.ApplyEffect(m, -1);
                 if (Player.equipment.ContainsValue(Equipment.Kind.UrsaCharm))
