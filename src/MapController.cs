@@ -188,8 +188,7 @@ public class MapController : MonoBehaviour
         // tiles are always visible, even past walls.
         if (Vector3Int.Distance(target, source) <= 1.5f) { return true; }
         if (!boundary.Contains(target.V2()) || !boundary.Contains(source.V2())) { return false; }
-        List<Vector3Int> tileLine = TileLine(target, source);
-        foreach (var tile in tileLine)
+        foreach (var tile in TileLine(target, source))
         {
             // The target itself may block vision (a tree can be seen); only tiles between block.
             if (tile == target || tile == source) { continue; }
@@ -291,7 +290,7 @@ public class MapController : MonoBehaviour
     /// </summary>
     private static RectInt Rect(int semiwidth = 40) { return new RectInt(new Vector2Int(-semiwidth, -semiwidth), new Vector2Int(semiwidth * 2, semiwidth * 2)); }
     public static void SetMapBoundary(MapStyle style) {
-        RectInt newBoundary = style switch
+        boundary = style switch
         {
             MapStyle.RandomWalk => Rect(20),
             MapStyle.Clearings => Rect(20),
@@ -300,7 +299,6 @@ public class MapController : MonoBehaviour
             MapStyle.CinnamareGrove => Rect(40),
             _ => Rect(40)
         };
-        boundary = newBoundary;
 
         // Integer division: an 80-wide map gives size 41, fitting the whole map with a one-tile
         // margin.
@@ -369,7 +367,7 @@ public class MapController : MonoBehaviour
                     int randomPick = UnityEngine.Random.Range(1, 5);
                     int adjacentCorner = (randomPick == 4) ? 1 : randomPick + 1;
                     Vector3Int forestShrineCenter = (clearingCenters[randomPick] + clearingCenters[adjacentCorner]) / 2;
-                    forestShrineCenter = new Vector3(1 * forestShrineCenter.x, 1 * forestShrineCenter.y, 0).V3();
+                    forestShrineCenter = new Vector3(forestShrineCenter.x, forestShrineCenter.y, 0).V3();
                     vaultEntrances = GenerateVault(SOCollector.GetVault("Forest Shrine"), forestShrineCenter, useAsCenter: true);
                     WeightedRandomWalk(vaultEntrances[0], clearingCenters[randomPick], 0.9f, GetTile(MapTile.Kind.Grass), ortho: true);
                     // Spawn goes to the point opposite the shrine, which replaces the spawn set
@@ -469,8 +467,8 @@ public class MapController : MonoBehaviour
 
     private static void Extras(MapStyle style) {
         if (style == MapStyle.RandomWalk) {
-            int num = UnityEngine.Random.Range(1, 4);
-            switch (num)
+            int riverCount = UnityEngine.Random.Range(1, 4);
+            switch (riverCount)
             {
                 case 1: GenerateRiver(0); break;
                 case 2: GenerateRiver(0.6f); GenerateRiver(0.6f); break;
@@ -544,17 +542,17 @@ public class MapController : MonoBehaviour
             case MapStyle.RandomWalk:
             case MapStyle.Clearings:
                 // Generate at least one exit that's "far away" from player spawn
-                List<Vector3Int> num = GetListOfNTiles(Mathf.Max(1, 3 * Area / 6400), 100, boundary, loc => L1(loc, SpawnPoint) > 50, 15); // look for a tile that's over some dist away from the player's spawn point as exit
+                List<Vector3Int> exitLocs = GetListOfNTiles(Mathf.Max(1, 3 * Area / 6400), 100, boundary, loc => L1(loc, SpawnPoint) > 50, 15); // look for a tile that's over some dist away from the player's spawn point as exit
                 // Falls back to the mirror of the spawn point if every try failed.
-                if (num.Count == 0) { num.Add(-SpawnPoint); } // if no tile is found
-                for (int i = 0; i < Mathf.Min(num.Count, 3); i++)
+                if (exitLocs.Count == 0) { exitLocs.Add(-SpawnPoint); } // if no tile is found
+                for (int i = 0; i < Mathf.Min(exitLocs.Count, 3); i++)
                 {
-                    num[i] = num[i].RandomAdjacentInMap(false);
-                    MakeTile(GetTile(MapTile.Kind.LevelExit), num[i], Layer.Terrain);
-                    exclusionZones.Add(new RectInt(num[i].V2(), new Vector2Int(1, 1)));
+                    exitLocs[i] = exitLocs[i].RandomAdjacentInMap(false);
+                    MakeTile(GetTile(MapTile.Kind.LevelExit), exitLocs[i], Layer.Terrain);
+                    exclusionZones.Add(new RectInt(exitLocs[i].V2(), new Vector2Int(1, 1)));
                     // A full-strictness walk back to spawn guarantees each exit is reachable.
-                    WeightedRandomWalk(num[i], SpawnPoint, 1f, GetTile(MapTile.Kind.Grass), colorPath: true);
-                    exits.Add(num[i]);
+                    WeightedRandomWalk(exitLocs[i], SpawnPoint, 1f, GetTile(MapTile.Kind.Grass), colorPath: true);
+                    exits.Add(exitLocs[i]);
                 }
                 break;
             case MapStyle.VaultClearings:
@@ -627,18 +625,18 @@ public class MapController : MonoBehaviour
             { Ingredient.Rarity.Medium, Mathf.Min(4 + GameController.floor, 9)},
             { Ingredient.Rarity.Rare, Mathf.Min(1 + GameController.floor * 2, 4)}
         };
-        foreach (var rarity in Enum.GetValues(typeof(Ingredient.Rarity)))
+        foreach (Ingredient.Rarity rarity in Enum.GetValues(typeof(Ingredient.Rarity)))
         {
             if (style == MapStyle.Debug)
             {
                 for (int i = 0; i < 50; i++)
                 {
-                    ObjectManager.SpawnItem(Ingredient.GetRandomByRarity((Ingredient.Rarity)rarity), SpawnPoint);
+                    ObjectManager.SpawnItem(Ingredient.GetRandomByRarity(rarity), SpawnPoint);
                 }
                 continue;
             }
 
-            if ((Ingredient.Rarity)rarity == Ingredient.Rarity.Rare)
+            if (rarity == Ingredient.Rarity.Rare)
             {
                 if (TryGetTileIn(boundary, out var haysLoc, loc => IsWalkable(loc)))
                 {
@@ -646,10 +644,10 @@ public class MapController : MonoBehaviour
                 }
             }
 
-            List<Vector3Int> newLocs = GetListOfNTiles((int)numToGenerate[(Ingredient.Rarity)rarity], 15, boundary, loc => IsWalkable(loc), 0);
+            List<Vector3Int> newLocs = GetListOfNTiles(numToGenerate[rarity], 15, boundary, loc => IsWalkable(loc), 0);
             foreach (var loc in newLocs)
             {
-                ObjectManager.SpawnItem(Ingredient.GetRandomByRarity((Ingredient.Rarity)rarity), loc);
+                ObjectManager.SpawnItem(Ingredient.GetRandomByRarity(rarity), loc);
             }
         }
         if (style == MapStyle.Debug)
@@ -661,19 +659,19 @@ public class MapController : MonoBehaviour
                     ObjectManager.SpawnItem(kind, SpawnPoint);
                 }
             }
-            foreach (var type in Enum.GetValues(typeof(Equipment.Kind)))
+            foreach (Equipment.Kind kind in Enum.GetValues(typeof(Equipment.Kind)))
             {
-                ObjectManager.SpawnItem((Equipment.Kind)type, SpawnPoint);
+                ObjectManager.SpawnItem(kind, SpawnPoint);
             }
         }
 
         // One equipment item per six floors, rounded: none below floor 3, one on floors 3 to 8.
-        int equipNum = Mathf.RoundToInt(1f * GameController.floor / 6f);
+        int equipNum = Mathf.RoundToInt(GameController.floor / 6f);
         if (equipNum == 0) { return; }
-        var locy = GetListOfNTiles(equipNum, 50, boundary, x => IsWalkable(x), 0);
-        for (int i = 0; i < locy.Count; i++)
+        var equipLocs = GetListOfNTiles(equipNum, 50, boundary, x => IsWalkable(x), 0);
+        for (int i = 0; i < equipLocs.Count; i++)
         {
-            ObjectManager.SpawnItem(Equipment.RandomKind(), locy[i]);
+            ObjectManager.SpawnItem(Equipment.RandomKind(), equipLocs[i]);
         }
     }
     private static void GenerateNumFeatures(MapTile tile, int totalNumber, int numAttempts)
@@ -703,7 +701,7 @@ public class MapController : MonoBehaviour
         foreach (var kind in enemyProportions.Keys)
         {
             // Keeps the main spawns out of the 15x15 square around the player's start.
-            bool IsSpawnableAwayFromSpawn(Vector3Int pos) { return MobManager.Spawnable(kind, pos) && !(Auxiliary.Linf(pos, SpawnPoint) < 8); }
+            bool IsSpawnableAwayFromSpawn(Vector3Int pos) { return MobManager.Spawnable(kind, pos) && Auxiliary.Linf(pos, SpawnPoint) >= 8; }
             bool IsSpawnable(Vector3Int v) { return MobManager.Spawnable(kind, v); }
             int total = Mathf.RoundToInt(numEnemies * enemyProportions[kind]);
             foreach (var loc in GetListOfNTiles(total, 20, boundary, IsSpawnableAwayFromSpawn, minInterDistance: 0))

@@ -27,8 +27,8 @@ public class SaveHandler : MonoBehaviour
 		}
 	}
 
-	private static string DataPath(bool level) => (level) ? Application.persistentDataPath + "/saves/levelSave.json" : Application.persistentDataPath + "/saves/save.json";
-	private static string ZipEntryName(bool levelSave) => (levelSave) ? "levelSave.json" : "save.json";
+	private static string DataPath(bool level) => level ? Application.persistentDataPath + "/saves/levelSave.json" : Application.persistentDataPath + "/saves/save.json";
+	private static string ZipEntryName(bool levelSave) => levelSave ? "levelSave.json" : "save.json";
 	private static bool uncompressed = false;
 	public const string saveVer = "v0.3";
 	/// <summary>
@@ -123,13 +123,13 @@ public class SaveHandler : MonoBehaviour
                 {
                     npc.Life = l;
                     npc.localGameTime = lT;
-                    foreach (MobState.StatusState t in st)
+                    foreach (MobState.StatusState status in st)
                     {
-                        SOCollector.GetStatusEffect(t.kind).ApplyEffect(npc, t.turnsLeft);
+                        SOCollector.GetStatusEffect(status.kind).ApplyEffect(npc, status.turnsLeft);
                     }
-                    foreach (SkillState e in s)
+                    foreach (SkillState skillState in s)
                     {
-                        npc.skills.Add(e.CreateSkill());
+                        npc.skills.Add(skillState.CreateSkill());
                     }
                     return true;
                 }
@@ -244,7 +244,6 @@ public class SaveHandler : MonoBehaviour
 				if (skill is CooldownSkill cs)
 				{
 					cs.lastUsed = lU;
-                    skill = cs;
 				}
 				return skill;
 			}
@@ -422,8 +421,7 @@ public class SaveHandler : MonoBehaviour
 			for (int j = 0; j < MapController.boundary.height; j++)
 			{
 				Vector3Int t = origin + new Vector3Int(i, j, 0);
-				SaveState.TileInfo info = new SaveState.TileInfo(t);
-				state.tiles.Add(info);
+				state.tiles.Add(new SaveState.TileInfo(t));
                 if (MapController.GetTileAt(t, MapController.Layer.Terrain).kind == MapTile.Kind.SokobanEntrance)
                 {
                     state.sok = new SaveState.SokobanSave(MapController.GetTileAt(t, MapController.Layer.Terrain).gameObject.GetComponent<SokobanArea>());
@@ -477,12 +475,12 @@ public class SaveHandler : MonoBehaviour
 		{
 			using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Update))
 			{
-				ZipArchiveEntry readmeEntry = archive.GetEntry(ZipEntryName(levelSave));
-				if (readmeEntry != null)
-					readmeEntry.Delete();
+				ZipArchiveEntry entry = archive.GetEntry(ZipEntryName(levelSave));
+				if (entry != null)
+					entry.Delete();
 
-				readmeEntry = archive.CreateEntry(ZipEntryName(levelSave));
-				using (StreamWriter writer = new StreamWriter(readmeEntry.Open()))
+				entry = archive.CreateEntry(ZipEntryName(levelSave));
+				using (StreamWriter writer = new StreamWriter(entry.Open()))
 				{
 					writer.Write(json);
 				}
@@ -618,7 +616,7 @@ public class SaveHandler : MonoBehaviour
 		for (int i = 0; i < state.invSize; i++)
 		{
 			ItemScriptableObject item;
-			if (SOCollector.GetItemByName(state.invItemNames[i], out item) == true)
+			if (SOCollector.GetItemByName(state.invItemNames[i], out item))
 			{
 				Player.inventory.AddItem(item, state.invQuants[i]);
 			}
@@ -660,9 +658,9 @@ public class SaveHandler : MonoBehaviour
 		{
 			using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Update))
 			{
-				ZipArchiveEntry readmeEntry = archive.GetEntry(ZipEntryName(isLevelSave));
-				if (readmeEntry != null)
-					readmeEntry.Delete();
+				ZipArchiveEntry entry = archive.GetEntry(ZipEntryName(isLevelSave));
+				if (entry != null)
+					entry.Delete();
 			}
 		}
 	}
