@@ -37,7 +37,7 @@ public class Ally : NPC
 
     protected override void Idle()
     {
-        if(UnityEngine.Random.Range(0, 1f) < followStrictness)
+        if(Random.Range(0, 1f) < followStrictness)
             MoveTowards(Player.player.GridLocation);
         else 
             base.Idle();

@@ -34,7 +34,7 @@ public class FireObject : GridObject
         else
         {
             // Starburn never spreads; generation is passed on so chains stop after maxGen hops.
-            if (!starburn && UnityEngine.Random.Range(0, 1f) < propensityToSpread && generation < maxGen)
+            if (!starburn && Random.Range(0, 1f) < propensityToSpread && generation < maxGen)
                 MapController.BurnTile(Auxiliary.RandomAdjacentInMap(GridLocation), generation, false);
         }
     }

@@ -4,7 +4,7 @@ public class Grasp : KirinSkill
 {
     private float timeUsed = -1;
     /// <summary>
-    /// GameTime starts at -1, so the skill counts as not yet used this turn until the first cast.
+    /// timeUsed starts at -1, so the skill counts as not yet used this turn until the first cast.
     /// </summary>
     private bool usedThisTurn => TurnController.GameTime == timeUsed;
 

@@ -146,14 +146,14 @@ public class GridAnimation : ScriptableObject
     /// </summary>
     private IEnumerator Lightning(Vector3Int target, Vector3Int source, Lightning lightning)
     {
-        if (MobManager.NPCAtLocation(target,out Twittermite mite1))
+        if (MobManager.NPCAtLocation(target,out Twittermite targetMite))
         {
 
             
-            Twittermite mite2 = mite1.pair.mite1;
-            Twittermite start = mite2.otherInPair;
+            Twittermite end = targetMite.pair.mite1;
+            Twittermite start = end.otherInPair;
 
-            List<Vector3Int> positions = MapController.TileLine(start.GridLocation, mite2.GridLocation);
+            List<Vector3Int> positions = MapController.TileLine(start.GridLocation, end.GridLocation);
 
             // Even length: both ends step toward the middle at the same time, so six cells take
             // three frames plus a pause.

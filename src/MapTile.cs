@@ -24,7 +24,7 @@ public class MapTile : Tile {
                     PotionUI.Enable();
                 break;
             case Kind.LevelExit:
-                if (interactor is Player player) {
+                if (interactor is Player) {
                     // Floor 10 is treated as the final floor: leaving is only offered once the
                     // cinnamare is held.
                     if (GameController.floor == 10) {
@@ -51,8 +51,7 @@ public class MapTile : Tile {
                     MapController.MakeTile(MapController.GetTile(Kind.Grass), position); // Replace the boulder's old position with a normal tile.
                     // The crush check runs after the tiles are rewritten, so whoever stands on the
                     // destination is hit even when the boulder sank into water.
-                    bool killedPlayer = (Player.player.GridLocation == position + delta);
-                    if (killedPlayer)
+                    if (Player.player.GridLocation == position + delta)
                         Player.player.TakeDamage(5, msg:"The boulder crushes you!");
                     else {
                         if (MobManager.NPCAtLocation(position + delta, out NPC npc))

@@ -33,12 +33,12 @@ public class Mob : GridObject
     {
         get 
         { 
-            if (!(this is Merpony) && MapController.GetTileAt((Vector3)GridLocation, MapController.Layer.Terrain).IsWater)
+            if (!(this is Merpony) && MapController.GetTileAt(GridLocation, MapController.Layer.Terrain).IsWater)
             {
                 return 1.2f * baseTimePerTurn;
             }
             else if (!(this is Ally) && !(this is JungleSpirit) 
-                && !(this is Player) && MapController.GetTileAt((Vector3)GridLocation, MapController.Layer.Features).kind == MapTile.Kind.Ivy)
+                && !(this is Player) && MapController.GetTileAt(GridLocation, MapController.Layer.Features).kind == MapTile.Kind.Ivy)
             {
                 return 1.5f * baseTimePerTurn;
             } 
@@ -186,20 +186,20 @@ public class Mob : GridObject
         {
             // Interaction comes before the walkability test, so an interaction can change whether
             // the tile is free.
-            if (MapController.IsInteractable((Vector3)(GridLocation + direction)))
+            if (MapController.IsInteractable(GridLocation + direction))
             {
-                MapController.TryInteract((Vector3)(GridLocation + direction), this);
+                MapController.TryInteract(GridLocation + direction, this);
             }
-            bool canMove = MapController.IsWalkableAndEmpty((Vector3)(GridLocation + direction));
+            bool canMove = MapController.IsWalkableAndEmpty(GridLocation + direction);
             if (!canMove && IsPlayer)
             {
-                if (!MapController.IsInteractable((Vector3)(GridLocation + direction)))
+                if (!MapController.IsInteractable(GridLocation + direction))
                 {
                     InfoUI.Message("You bump into something.", true);
                 }
                 // With the ForestFall pony the player passes hedge terrain even though it is not
                 // walkable.
-                if (Player.pony == Player.Pony.ForestFall && MapController.GetTileAt((Vector3)(GridLocation + direction), MapController.Layer.Terrain).kind == MapTile.Kind.Hedge)
+                if (Player.pony == Player.Pony.ForestFall && MapController.GetTileAt(GridLocation + direction, MapController.Layer.Terrain).kind == MapTile.Kind.Hedge)
                 {
                     canMove = true;
                 }
@@ -207,7 +207,7 @@ public class Mob : GridObject
             if (canMove)
             {
                 SetLocationTo(GridLocation + direction);
-                MapTile terrain = MapController.GetTileAt((Vector3)GridLocation, MapController.Layer.Terrain);
+                MapTile terrain = MapController.GetTileAt(GridLocation, MapController.Layer.Terrain);
                 if (IsPlayer)
                 {
                     if (terrain.kind == MapTile.Kind.SokobanEntrance)
@@ -315,7 +315,7 @@ public class Mob : GridObject
 
     protected virtual void CheckEffects()
     {
-        if (MapController.GetTileAt((Vector3)GridLocation, MapController.Layer.Terrain).IsWater)
+        if (MapController.GetTileAt(GridLocation, MapController.Layer.Terrain).IsWater)
         {
             if (effects.Exists(effect => effect.Fiery))
             {
@@ -329,10 +329,10 @@ public class Mob : GridObject
         }
         if (effects.Exists(eff => eff.kind == StatusEffect.Kind.Strength))
         {
-            StatusEffect ents = effects.Find(eff => eff.kind == StatusEffect.Kind.Entangled);
-            if (ents != null)
+            StatusEffect entangled = effects.Find(eff => eff.kind == StatusEffect.Kind.Entangled);
+            if (entangled != null)
             {
-                ents.RemoveEffect(this);
+                entangled.RemoveEffect(this);
             }
         }
 
@@ -390,7 +390,7 @@ public class Mob : GridObject
     {
         base.OnPlayerTurnFinished();
         MapTile tileObject;
-        if (MapController.TryGetTileAt((Vector3)GridLocation, out tileObject, MapController.Layer.Fire) 
+        if (MapController.TryGetTileAt(GridLocation, out tileObject, MapController.Layer.Fire) 
             && tileObject.kind == MapTile.Kind.Fiery)
         {
             if (IsPlayer && !Player.FireImmune)
@@ -402,7 +402,7 @@ public class Mob : GridObject
                 TakeDamage(3);
             }
         }
-        if (MapController.TryGetTileAt((Vector3)GridLocation, out tileObject, MapController.Layer.Fire) 
+        if (MapController.TryGetTileAt(GridLocation, out tileObject, MapController.Layer.Fire) 
             && tileObject.kind == MapTile.Kind.StarburnFire && IsPlayer)
         {
             TakeDamage(4, false, "The star fire burns you!");

@@ -23,7 +23,7 @@ public class NPC : Mob
             if (Player.equipment.ContainsValue(Equipment.Kind.ShadowCharm) && !disturbed
                 && Player.CanSee(this))
             {
-                return !(Linf(Player.player, this) > MapController.sightRange - 2);
+                return Linf(Player.player, this) <= MapController.sightRange - 2;
             }
             return Player.CanSee(this);
         }
@@ -153,7 +153,7 @@ public class NPC : Mob
     {
         Vector3Int previous = GridLocation;
         // NPCs never step onto a Sokoban entrance.
-        if (MapController.GetTileAt((Vector3)(GridLocation + direction), MapController.Layer.Terrain).kind == MapTile.Kind.SokobanEntrance)
+        if (MapController.GetTileAt(GridLocation + direction, MapController.Layer.Terrain).kind == MapTile.Kind.SokobanEntrance)
         {
             Debug.Log(mobName + " prevented from entering Sokoban");
             return;
@@ -168,7 +168,7 @@ public class NPC : Mob
 
     public void MoveTowards(Vector3Int target)
     {
-        Vector3Int direction = Auxiliary.AvailableTowards(target - GridLocation, d => MapController.IsWalkableAndEmpty((Vector3)(d + GridLocation)));
+        Vector3Int direction = Auxiliary.AvailableTowards(target - GridLocation, d => MapController.IsWalkableAndEmpty(d + GridLocation));
         // When no step toward the target is free, it takes a random adjacent step so it does not
         // stall.
         if (direction == Vector3Int.zero)
@@ -251,12 +251,12 @@ public class NPC : Mob
                 {
                     seekingState = SeekingState.CanSee;
                     LastSeenTargetLoc = TargetMob.GridLocation;
-                    return (delegate () { Approach(LastSeenTargetLoc); });
+                    return delegate () { Approach(LastSeenTargetLoc); };
                 }
                 else if (LastDamageSource.HasValue)
                 {
                     LastSeenTargetLoc = LastDamageSource.Value;
-                    return (delegate () { Approach(LastSeenTargetLoc); });
+                    return delegate () { Approach(LastSeenTargetLoc); };
                 }
                 else
                 {
@@ -268,12 +268,12 @@ public class NPC : Mob
                 if (!FindTarget() && !CanSeeTarget)
                 {
                     seekingState = SeekingState.LostSight;
-                    return (delegate () { Approach(LastSeenTargetLoc); });
+                    return delegate () { Approach(LastSeenTargetLoc); };
                 }
                 else
                 {
                     LastSeenTargetLoc = TargetMob.GridLocation;
-                    return (delegate () { Approach(LastSeenTargetLoc); });
+                    return delegate () { Approach(LastSeenTargetLoc); };
                 }
 
             case SeekingState.LostSight:
@@ -281,17 +281,17 @@ public class NPC : Mob
                 {
                     seekingState = SeekingState.CanSee;
                     LastSeenTargetLoc = TargetMob.GridLocation;
-                    return (delegate () { Approach(LastSeenTargetLoc); });
+                    return delegate () { Approach(LastSeenTargetLoc); };
                 }
                 // After losing sight it keeps heading to the last seen spot for attentionSpan,
                 // then to a fresh damage source, then gives up.
                 if (TurnController.GameTime <= lastSeenTargetTime + attentionSpan)
                 {
-                    return (delegate () { Approach(LastSeenTargetLoc); });
+                    return delegate () { Approach(LastSeenTargetLoc); };
                 }
                 else if (LastDamageSource.HasValue)
                 {
-                    return (delegate () { Approach(LastDamageSource.Value); });
+                    return delegate () { Approach(LastDamageSource.Value); };
                 }
                 seekingState = SeekingState.None;
                 TargetMob = null;
@@ -308,8 +308,8 @@ public class NPC : Mob
     {
         if (flags.Contains(BehaviorFlags.MillsAbout))
         {
-            Vector3Int direction = Auxiliary.RandomAdjacentTile(GridLocation);
-            MoveTo(direction - GridLocation);
+            Vector3Int destination = Auxiliary.RandomAdjacentTile(GridLocation);
+            MoveTo(destination - GridLocation);
         }
     }
 
@@ -322,13 +322,13 @@ public class NPC : Mob
             return;
         }
 
-        goalDirection = Auxiliary.Normalize((Vector3)(goal - GridLocation));
+        goalDirection = Auxiliary.Normalize(goal - GridLocation);
 
         // Fleeing needs all of: the Flees flag, under half life, Manhattan distance 3 or less and
         // the target in view.
         if (flags.Contains(BehaviorFlags.Flees) && Life < maxLife / 2 && L1(GridLocation, goal) <= 3 && CanSeeTarget)
         {
-            Vector3Int moveDir = Auxiliary.AvailableTowards(GridLocation - goal, d => MapController.IsWalkable((Vector3)(d + GridLocation)));
+            Vector3Int moveDir = Auxiliary.AvailableTowards(GridLocation - goal, d => MapController.IsWalkable(d + GridLocation));
             MoveTo(moveDir);
             return;
         }
@@ -353,7 +353,7 @@ public class NPC : Mob
             // on a boulder.
             if (Auxiliary.IsExactlyOneTileAway(goal, GridLocation) && TargetMob != null
                 && TargetMob.GridLocation == goal
-                && MapController.GetTileAt((Vector3)GridLocation, MapController.Layer.Terrain).kind != MapTile.Kind.Boulder)
+                && MapController.GetTileAt(GridLocation, MapController.Layer.Terrain).kind != MapTile.Kind.Boulder)
             {
                 MeleeAttack(TargetMob);
             }
@@ -378,7 +378,7 @@ public class NPC : Mob
                 // An evasive player dodges half of attacks; a hit that lands deals 75%.
                 if (Random.Range(0, 1.0f) < 0.5f)
                 {
-                    InfoUI.Message(string.Format("You evade the {0}\'s attack.", mobName));
+                    InfoUI.Message(string.Format("You evade the {0}'s attack.", mobName));
                     return;
                 }
                 else 

@@ -279,7 +279,7 @@ public class Player : Mob {
 
     public override void UseSkill(Skill skill, Vector3Int target) {
         // Non-kirin skills need anger, so they are blocked while silenced.
-        if (skill is KirinSkill kirin && !kirin.kirin && Silenced) {
+        if (skill is KirinSkill kirinSkill && !kirinSkill.kirin && Silenced) {
             InfoUI.Message("You are unable to muster the anger to do this.", true); 
             return;
         }
@@ -306,19 +306,19 @@ public class Player : Mob {
     /// <summary>
     /// Prompts the player to choose a direction for the skill to go.
     /// </summary>
-    IEnumerator WaitForInput(KirinSkill kirin) {
+    IEnumerator WaitForInput(KirinSkill kirinSkill) {
         InfoUI.Message("--Target tile or direction needed--", true);
         waitingForInput = true;
         yield return new WaitUntil(() => !waitingForInput);
         // A null input means the prompt was cancelled, so nothing happens and no turn passes.
         if (input != null) {
-            base.UseSkill(kirin, Auxiliary.V3(input.Value));
+            base.UseSkill(kirinSkill, Auxiliary.V3(input.Value));
             if (skillUseAborted) {
                 skillUseAborted = false;
                 yield break;
             }
             if (skillSucceeded) {
-                StartCoroutine(Animate(kirin, kirin.AnimationTarget(Auxiliary.V3(input.Value))));
+                StartCoroutine(Animate(kirinSkill, kirinSkill.AnimationTarget(Auxiliary.V3(input.Value))));
             } else {
                 // Unlike UseSkill, a failed skill here spends one plain turn rather than useTime
                 // turns.
@@ -413,8 +413,8 @@ public class Player : Mob {
     public void SetSprite() {
         // The sprite tier depends on anger: below 50 is base, 50 to 89 is angry, and 90 or more is
         // nirik.
-        int i = Kirinity < 50 ? 0 : Kirinity < 90 ? 1 : 2;
-        spriteRenderer.sprite = i switch {
+        int tier = Kirinity < 50 ? 0 : Kirinity < 90 ? 1 : 2;
+        spriteRenderer.sprite = tier switch {
             0 => sprites.baseSprite,
             1 => sprites.angry,
             2 => sprites.nirik,

@@ -44,11 +44,11 @@ public class Shove : KirinSkill
         {
             if (MobManager.NPCAtLocation<Enemy>(pos, out Enemy enemy))
             {
-                Vector3Int distance = pos - source.GridLocation;
+                Vector3Int direction = pos - source.GridLocation;
 
                 // A blocked straight push still moves the enemy sideways but adds one die. If no
                 // tile is found at all, the enemy takes no damage and no hedge spawns on it.
-                if (TryShoveAway(enemy, pos, distance, out bool damBoost))
+                if (TryShoveAway(enemy, pos, direction, out bool damBoost))
                 {
                     int extra = damBoost ? 1 : 0;
                     int d = Auxiliary.DiceRoll(damageDice + extra, damageSides + shoveDist);
@@ -101,7 +101,7 @@ public class Shove : KirinSkill
 
         // if there's no good tile to move to, check 3x3 square around enemy until we find a target with no wall between it and enemy
         RectInt square = MapController.GetSquareAOE(enemyLoc, 3);
-        List<Vector3Int> posOpts2 = new List<Vector3Int>();
+        List<Vector3Int> squareOpts = new List<Vector3Int>();
 
         foreach (Vector2Int pos in square.allPositionsWithin)
         {
@@ -110,23 +110,23 @@ public class Shove : KirinSkill
                 // check if there's any wall between enemy and target
                 if (MapController.TileLine(Auxiliary.V3(pos), enemyLoc).FindAll(v => MapController.GetTileAt(v, MapController.Layer.Terrain).kind == MapTile.Kind.OuterWall).Count == 0)
                 {
-                    posOpts2.Add(Auxiliary.V3(pos));
+                    squareOpts.Add(Auxiliary.V3(pos));
                     Debug.Log($"possible position: {pos}");
                 }
             }
         }
 
-        if (posOpts2.Count == 0)
+        if (squareOpts.Count == 0)
         {
             Debug.Log("nowhere found for enemy");
             return false;
         }
 
         // Sorts by Chebyshev distance to the enemy, so the enemy is moved as little as possible.
-        posOpts2.Sort((a, b) => Auxiliary.Linf(a, enemyLoc) - Auxiliary.Linf(b, enemyLoc));
+        squareOpts.Sort((a, b) => Auxiliary.Linf(a, enemyLoc) - Auxiliary.Linf(b, enemyLoc));
 
-        SetLocation(posOpts2[0]);
-        Debug.Log($"found new location for enemy: {posOpts2[0]} from {enemyLoc}");
+        SetLocation(squareOpts[0]);
+        Debug.Log($"found new location for enemy: {squareOpts[0]} from {enemyLoc}");
         return true;
 
         //set the location to the determined target position

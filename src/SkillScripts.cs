@@ -70,7 +70,7 @@ public class KirinSkill : Skill
 
     protected Vector3Int TargetFromInput(Vector3Int targetInput)
     {
-        return TargetFromInput(targetInput, v => { return MapController.GetTileAt(v, MapController.Layer.Terrain).blocksVision || MobManager.NPCAtLocation<NPC>(v, out var n); }, false, v => { });
+        return TargetFromInput(targetInput, v => { return MapController.GetTileAt(v, MapController.Layer.Terrain).blocksVision || MobManager.NPCAtLocation<NPC>(v, out _); }, false, v => { });
     }
 
     /// <summary>
@@ -130,7 +130,7 @@ public class Entangle : KirinSkill
         if (!CheckSuccess()) return;
         foreach (Vector3Int position in MapController.GetSquareAOE(source.GridLocation, attackRange).allPositionsWithin)
         {
-            if(MobManager.NPCAtLocation<Enemy>(Auxiliary.V3(position), out var m))
+            if(MobManager.NPCAtLocation<Enemy>(position, out var m))
             {
                 entangle.ApplyEffect(m, -1);
                 if (Player.KirinBoosted)
@@ -243,7 +243,7 @@ public class Thorn : KirinSkill
         {
             if (Player.pony == Player.Pony.Brownie)
                 return MapController.GetTileAt(v, MapController.Layer.Terrain).blocksVision;
-            return MapController.GetTileAt(v, MapController.Layer.Terrain).blocksVision || MobManager.NPCAtLocation<NPC>(v, out var n);
+            return MapController.GetTileAt(v, MapController.Layer.Terrain).blocksVision || MobManager.NPCAtLocation<NPC>(v, out _);
         }
 
         if (!CheckSuccess()) return;
@@ -355,8 +355,7 @@ public class Fireball : KirinSkill
     {
         if (!CheckSuccess()) return;
         InfoUI.Message("You toss a great fireball.", true);
-        Vector3Int trueTarget = TargetFromInput(target);
-        ExplodeAt(trueTarget);
+        ExplodeAt(TargetFromInput(target));
         base.PerformSkill(target, source);
     }
 
@@ -391,7 +390,7 @@ public class Fireball : KirinSkill
                     int damage = Auxiliary.DiceRoll(2, 2);
                     Player.player.TakeDamage(damage, false, "The explosion engulfs you!");
                     burning.ApplyEffect(Player.player, -1);
-                } else if (!Player.KirinBoosted && ally is Ent e)
+                } else if (!Player.KirinBoosted && ally is Ent)
                 {
                     ally.TakeDamage(Auxiliary.DiceRoll(2,3), false, $"The explosion hits your {ally.mobName}");
                     burning.ApplyEffect(ally,-1);
@@ -437,8 +436,8 @@ public class Inferno : KirinSkill
             if (MobManager.NPCAtLocation<Enemy>(v, out var m))
             {
                 // Closer enemies roll more dice: +3 at the centre, down to +0 at range 3.
-                int distance = 3 - GridObject.Linf(source.GridLocation, v);
-                int damage = Auxiliary.DiceRoll(damageDice + distance, damageSides + extraDam);
+                int extraDice = 3 - GridObject.Linf(source.GridLocation, v);
+                int damage = Auxiliary.DiceRoll(damageDice + extraDice, damageSides + extraDam);
                 m.TakeDamage(damage, false, $"The {m.mobName} is caught in the inferno!!");
                 blazing.ApplyEffect(m, -1);
                 if (Player.equipment.ContainsValue(Equipment.Kind.UrsaCharm))

@@ -84,8 +84,8 @@ public class StatusEffect : ScriptableObject
         // Reapplying resets the effect, and clearing first keeps the Add calls below from throwing
         // on duplicate keys.
         RemoveEffect(target);
-        Coroutine order = target.StartCoroutine(Apply(target, durOverride));
-        applied.Add(target, order);
+        Coroutine routine = target.StartCoroutine(Apply(target, durOverride));
+        applied.Add(target, routine);
         effectEnds.Add(target, TurnController.GameTime + durOverride);
 
     }
@@ -154,10 +154,10 @@ public class StatusEffect : ScriptableObject
 
     public int TurnsLeft(Mob target)
     {
-        if(effectEnds.TryGetValue(target, out float turnsleft))
+        if(effectEnds.TryGetValue(target, out float endTime))
         {
             // Turns are floored, so 2.7 turns left shows as 2, and an effect not applied shows 0.
-            return (int)Mathf.Floor(turnsleft - TurnController.GameTime);
+            return (int)Mathf.Floor(endTime - TurnController.GameTime);
         }
 
         return 0;

@@ -99,8 +99,8 @@ public class Twittermite : Enemy {
             // to them *and* the player.  That way, even if the other twittermite moves closer to the player it will
             // not attack the player.
                 int playerDist = L1(mite1, Player.player) - L1(mite2, Player.player);
-                int mites = L1(mite1, mite2);
-                if (playerDist == 0 || mites < 8) {
+                int miteDist = L1(mite1, mite2);
+                if (playerDist == 0 || miteDist < 8) {
                     direction1 = Auxiliary.Normalize(m1ToPlayer);
                     direction2 = Auxiliary.Normalize(m2ToPlayer);
                 } else if (playerDist > 0) {
