@@ -57,9 +57,9 @@ public class Auxiliary : MonoBehaviour
     {
         // Indices 0 to 3 must be the orthogonal entries of MoveKey.Direction and 4 to 7 the
         // diagonals for ortho to mean anything.
-        int corner = UnityEngine.Random.Range(0, ortho ? 4 : 8);
+        int directionIndex = UnityEngine.Random.Range(0, ortho ? 4 : 8);
 
-        return position + MoveKey.directions[(MoveKey.Direction)corner];
+        return position + MoveKey.directions[(MoveKey.Direction)directionIndex];
     }
     public static List<Vector3Int> AdjacentTiles(Vector3Int position, bool ortho = false)
     {
@@ -238,15 +238,15 @@ public class Auxiliary : MonoBehaviour
         {
             totalWeight += w;
         }
-        // The float Range is inclusive of totalWeight, so the last key can still win when ideal
+        // The float Range is inclusive of totalWeight, so the last key can still win when roll
         // equals the sum.
-        float ideal = UnityEngine.Random.Range(0f, totalWeight);
+        float roll = UnityEngine.Random.Range(0f, totalWeight);
 
         float accum = 0;
         foreach (KeyValuePair<T, float> pair in weightDict)
         {
             accum += pair.Value;
-            if (ideal <= accum)
+            if (roll <= accum)
             {
                 return pair.Key;
             }

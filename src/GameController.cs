@@ -26,9 +26,7 @@ public class GameController : MonoBehaviour
         get
         {
             // True only when the named item exists and the player holds at least one.
-            if(SOCollector.GetItemByName("Cinnamare", out ItemScriptableObject cinna) && Player.inventory.inventory.TryGetValue(cinna, out int x) && x > 0)
-            { return true; }
-            return false;
+            return SOCollector.GetItemByName("Cinnamare", out ItemScriptableObject cinna) && Player.inventory.inventory.TryGetValue(cinna, out int count) && count > 0;
         }
     }
 
@@ -150,7 +148,7 @@ public class GameController : MonoBehaviour
     public static void NextLevel()
     {
         InfoUI.instance.floorText.text = $"Area {floor}";
-        GameController.levelStarted.Invoke();
+        levelStarted.Invoke();
     }
     public static void ExitLevel(bool death = false)
     {
@@ -186,7 +184,7 @@ public class GameController : MonoBehaviour
 
     public static void GameOver()
     {
-        InfoUI.Message(deathmessages[UnityEngine.Random.Range(0, deathmessages.Count)] + "Game over!  [Enter] to return to menu.", true);
+        InfoUI.Message(deathmessages[Random.Range(0, deathmessages.Count)] + "Game over!  [Enter] to return to menu.", true);
         InfoUI.messagesAllowed = false;
         gameStarted = false;
     }

@@ -16,14 +16,14 @@ public class Ingredient : ItemScriptableObject
 
     public static Kind GetRandomByRarity(Rarity rarity)
     {
-        float half = Random.Range(0.0f, 1.0f);
+        float roll = Random.Range(0.0f, 1.0f);
         switch (rarity) {
             case Rarity.Common:
                 // Common gives FoalsBreath 35% of the time and Chamomare otherwise.
-                return half < 0.35 ? Kind.FoalsBreath : Kind.Chamomare;
+                return roll < 0.35 ? Kind.FoalsBreath : Kind.Chamomare;
             case Rarity.Medium:
                 // Medium splits 30% Kiregano, 33% Hoofsemary, 37% Bergapon.
-                return half < 0.30 ? Kind.Kiregano : half < 0.63 ? Kind.Hoofsemary : Kind.Bergapon;
+                return roll < 0.30 ? Kind.Kiregano : roll < 0.63 ? Kind.Hoofsemary : Kind.Bergapon;
             case Rarity.Rare:
                 return Kind.DragonMint;
             default: return Kind.FoalsBreath;
@@ -34,11 +34,11 @@ public class Ingredient : ItemScriptableObject
     /// </summary>
     public static Kind RandomItem(int floor)
     {
-        float commonChance = (5 + floor) / 100f;
+        float rareChance = (5 + floor) / 100f;
         float mediumChance = (10 + 2 * floor) / 100f;
-        float rn = Random.Range(0.0f, 1.0f);
+        float roll = Random.Range(0.0f, 1.0f);
 
 
-        return GetRandomByRarity(rn < commonChance ? Rarity.Rare : rn < commonChance + mediumChance ? Rarity.Medium : Rarity.Common);
+        return GetRandomByRarity(roll < rareChance ? Rarity.Rare : roll < rareChance + mediumChance ? Rarity.Medium : Rarity.Common);
     }
 }

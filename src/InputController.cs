@@ -50,7 +50,7 @@ public class InputController : MonoBehaviour
         // inside menus.
         CheckTooltip();
         // After death, Enter is the only way back to the start menu.
-        if (Player.player.Alive == false && Keyboard.current.enterKey.wasPressedThisFrame)
+        if (!Player.player.Alive && Keyboard.current.enterKey.wasPressedThisFrame)
         {
             StartMenu.Instance.ReturnToStartMenu();
         }
@@ -58,11 +58,7 @@ public class InputController : MonoBehaviour
 
     bool CheckAnyInput()
     {
-        if (Keyboard.current.anyKey.wasPressedThisFrame)
-        {
-            return true;
-        }
-        return false;
+        return Keyboard.current.anyKey.wasPressedThisFrame;
     }
 
     /// <summary>

@@ -50,10 +50,10 @@ public class MobManager : MonoBehaviour
         foreach(Vector3Int key in removals) {
             NPCGrid.Remove(key);
         }
-        foreach(NPC mn in additions) {
+        foreach(NPC moved in additions) {
             // Add throws if two moved NPCs end on the same cell, or if one lands on a cell whose
             // entry was not removed this pass.
-            NPCGrid.Add(mn.GridLocation, mn);
+            NPCGrid.Add(moved.GridLocation, moved);
         }
     }
 
@@ -138,9 +138,9 @@ public class MobManager : MonoBehaviour
         if (NPCGrid.ContainsKey(position)) {
             // The "as" cast yields null for an NPC of another type, so a cell holding a different
             // NPC type reports no match.
-            T mn = NPCGrid[position] as T;
-            if(mn != null && GridObject.IsNull(mn) == false) {
-                npc = mn;
+            T match = NPCGrid[position] as T;
+            if(match != null && !GridObject.IsNull(match)) {
+                npc = match;
                 return true;
             }
         }
@@ -240,7 +240,7 @@ public class MobManager : MonoBehaviour
     /// <returns></returns>
     public static Dictionary<Enemy.Kind, float> WeightedProportions(int floor) {
         int totalWeights = 0;
-        Dictionary<Enemy.Kind, float> dict = new Dictionary<Enemy.Kind, float>();
+        Dictionary<Enemy.Kind, float> proportions = new Dictionary<Enemy.Kind, float>();
         foreach (Enemy.Kind kind in Enum.GetValues(typeof(Enemy.Kind))) {
             // Dragons always appear on one floor, unique from all other regular spawns
             // They are excepted from this functionality, as well as from regular enemy
@@ -249,16 +249,16 @@ public class MobManager : MonoBehaviour
                 totalWeights += Weight(kind, floor);
                 // Weight is called twice per kind. Both calls return the same value, so the total
                 // matches the stored entries.
-                dict.Add(kind, Weight(kind, floor));
+                proportions.Add(kind, Weight(kind, floor));
             }
         }
         // normalize values to total weight
         foreach (Enemy.Kind kind in Enum.GetValues(typeof(Enemy.Kind))) {
-            // dict holds floats, so this is float division. If every weight is 0, the total is 0
+            // proportions holds floats, so this is float division. If every weight is 0, the total is 0
             // and the results become NaN.
-            if (dict.ContainsKey(kind)) { dict[kind] = dict[kind] / totalWeights; }
+            if (proportions.ContainsKey(kind)) { proportions[kind] = proportions[kind] / totalWeights; }
         }
-        return dict;
+        return proportions;
     }
 
     /// <summary>
@@ -269,26 +269,26 @@ public class MobManager : MonoBehaviour
     /// <param name="loc"></param>
     /// <returns></returns>
     public static bool Spawnable(Enemy.Kind kind, Vector3Int loc) {
-        bool flag = true;
+        bool allowed = true;
         switch (kind) {
             case Enemy.Kind.Merpony:
                 // Merpony is allowed only on water, and must still pass the walkable and exclusion
                 // checks below.
-                flag = MapController.GetTileAt(loc, MapController.Layer.Terrain).IsWater;
+                allowed = MapController.GetTileAt(loc, MapController.Layer.Terrain).IsWater;
                 break;
             case Enemy.Kind.JungleSpirit:
                 // This should only spawn on tiles adjacent to walkable tiles, which are tree tiles
-                flag = MapController.GetTileAt(loc, MapController.Layer.Terrain).kind == MapTile.Kind.Tree
+                allowed = MapController.GetTileAt(loc, MapController.Layer.Terrain).kind == MapTile.Kind.Tree
                     && Auxiliary.AdjacentTiles(loc, false).Exists(pos => MapController.IsWalkable(pos));
                 // JungleSpirit returns here, skipping the walkable check below, because its own
                 // tile is a tree.
-                return flag && !MapController.IsInExclusionZone(loc);
+                return allowed && !MapController.IsInExclusionZone(loc);
         }
         /*
          * Here, for simplicity's sake, we'll just make sure that enemies can't spawn in the starting tiles
          * that are in the exclusion zone
          */
-        return (MapController.IsWalkable(loc) && !MapController.IsInExclusionZone(loc)) && flag;
+        return (MapController.IsWalkable(loc) && !MapController.IsInExclusionZone(loc)) && allowed;
     }
     #endregion
 

@@ -22,10 +22,10 @@ public class MusicHandler : MonoBehaviour
             musicPlayer.Play();
             // Waits until the clip finishes, then waits out the delay. isPlaying is also false
             // while paused, so pausing would restart this cycle.
-            yield return new WaitUntil(()=>{return !musicPlayer.isPlaying;});
+            yield return new WaitUntil(() => !musicPlayer.isPlaying);
             whenMusicEnded = Time.time;
             // delay is in seconds, so there are 180 seconds of silence between plays.
-            yield return new WaitUntil(()=>{return (Time.time > whenMusicEnded + delay);});
+            yield return new WaitUntil(() => Time.time > whenMusicEnded + delay);
         }
     }
 }

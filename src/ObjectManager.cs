@@ -33,10 +33,10 @@ public class ObjectManager : MonoBehaviour
     }
 
     public static ItemScriptableObject GetItemObj(Ingredient.Kind kind) {
-        return (ItemScriptableObject)Ingredients.Find(ingredient => ingredient.kind == kind);
+        return Ingredients.Find(ingredient => ingredient.kind == kind);
     }
     public static ItemScriptableObject GetItemObj(Potion.Kind kind) {
-        return (ItemScriptableObject)Potions.Find(potion => potion.kind == kind);
+        return Potions.Find(potion => potion.kind == kind);
     }
     /// <summary>
     /// Adds an item to the items grid.
